@@ -50,13 +50,7 @@ namespace Lornevia.CommonAndInterfaces.Interop.StructuredParameterStorage
 		/// </summary>
 		public void EnterKey_r(string keyName)
 		{
-			XElement key = Find("Key", keyName);
-			if (key == null)
-			{
-				key = new XElement("Key", new XAttribute("Name", keyName));
-				current.Add(key);
-			}
-			current = key;
+			current = FindOrAdd("Key", keyName);
 		}
 
 		public void LeaveKey_r()
@@ -78,13 +72,7 @@ namespace Lornevia.CommonAndInterfaces.Interop.StructuredParameterStorage
 
 		public void SetStrValue_r(string name, string value)
 		{
-			XElement element = Find("Value", name);
-			if (element == null)
-			{
-				element = new XElement("Value", new XAttribute("Name", name));
-				current.Add(element);
-			}
-			element.Value = value ?? "";
+			FindOrAdd("Value", name).Value = value ?? "";
 		}
 
 		public void SetLongValue_r(string name, int value)
@@ -101,6 +89,17 @@ namespace Lornevia.CommonAndInterfaces.Interop.StructuredParameterStorage
 		XElement Find(string kind, string name)
 		{
 			return current.Elements(kind).FirstOrDefault(e => (string)e.Attribute("Name") == name);
+		}
+
+		XElement FindOrAdd(string kind, string name)
+		{
+			XElement element = Find(kind, name);
+			if (element == null)
+			{
+				element = new XElement(kind, new XAttribute("Name", name));
+				current.Add(element);
+			}
+			return element;
 		}
 
 		static string NameOf(XElement key)

@@ -44,11 +44,12 @@ namespace Lornevia.Security.Host
 			string command;
 			while ((command = Console.ReadLine()) != null)
 			{
-				switch (command.Trim())
+				command = command.Trim();
+				switch (command)
 				{
 					case "LogIn":
 					case "UsersAndPassword":
-						((IParameterProvider)manager).SetParameter("OnCommand", command.Trim());
+						((IParameterProvider)manager).SetParameter("OnCommand", command);
 						break;
 					case "ChangePassword":
 						((IAccessControlMMI)manager).ShowChangePasswordDialog();
