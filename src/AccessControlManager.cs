@@ -452,9 +452,15 @@ namespace Lornevia.Security.AccessCtrl
 			{
 				if (userName.CompareTo(account.Name) == 0)
 				{
+					if (account.BuiltIn)
+					{
+						throw new ArgumentException("Built-in accounts can not be removed");
+					}
+
 					//	remove account configuration
 					string keyName = null;
-					configStorage.GetFirstKey_r(ref keyName);
+					if (configStorage != null)
+						configStorage.GetFirstKey_r(ref keyName);
 					while ((keyName != null) && (keyName != ""))
 					{
 						if (keyName.CompareTo(account.Name) == 0)
@@ -538,12 +544,20 @@ namespace Lornevia.Security.AccessCtrl
 					}
 					else
 					{
+						foreach (IAccessControlObserver observer in observers)
+						{
+							observer.NotifyGeneralAccessLevelChanged(0);
+						}
 						throw new System.UnauthorizedAccessException("Wrong password");
 					}
 				}
 			}
 			if (currentLocalUser == null)
 			{
+				foreach (IAccessControlObserver observer in observers)
+				{
+					observer.NotifyGeneralAccessLevelChanged(0);
+				}
 				throw new System.UnauthorizedAccessException("Unknown user"); //User name does not exist
 			}
 		}

@@ -112,11 +112,14 @@ namespace Lornevia.Security.Tests
 			accessControl.Login("Operator", "");
 			levels.GetGeneralAccessLevel(out level);
 			Assert.Equal(1, level);
+			Assert.Throws<UnauthorizedAccessException>(() => accessControl.Login("Operator", "wrong"));
+			accessControl.Login("Operator", "");
+			Assert.Throws<UnauthorizedAccessException>(() => accessControl.Login("Nobody", ""));
 			accessControl.Logout();
 			levels.RemoveObserver(observer);
 			accessControl.Login("Administrator", "");
 
-			Assert.Equal(new[] { 1, 0 }, observer.Levels);
+			Assert.Equal(new[] { 1, 0, 1, 0, 0 }, observer.Levels);
 		}
 
 		[Fact]
