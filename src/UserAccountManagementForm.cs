@@ -95,14 +95,16 @@ namespace Lornevia.Security.AccessCtrl
 			{
 				return;
 			}
-			if (account.BuiltIn)
+			try
 			{
-				messageLabel.Text = "Built-in accounts can not be removed";
-				return;
+				manager.RemoveAccount(account.UserName);
+				messageLabel.Text = "";
+				ShowAccounts();
 			}
-			manager.RemoveAccount(account.UserName);
-			messageLabel.Text = "";
-			ShowAccounts();
+			catch (ArgumentException exception)
+			{
+				messageLabel.Text = exception.Message;
+			}
 		}
 
 		void SetPasswordClick(object sender, EventArgs e)
