@@ -450,7 +450,7 @@ namespace Lornevia.Security.AccessCtrl
 		{
 			foreach (UserAccount account in userAccounts)
 			{
-				if (userName.CompareTo(account.Name) == 0)
+				if (userName.CompareTo(account.UserName) == 0)
 				{
 					if (account.BuiltIn)
 					{
@@ -463,7 +463,7 @@ namespace Lornevia.Security.AccessCtrl
 						configStorage.GetFirstKey_r(ref keyName);
 					while ((keyName != null) && (keyName != ""))
 					{
-						if (keyName.CompareTo(account.Name) == 0)
+						if (keyName.CompareTo(account.UserName) == 0)
 						{
 							IElementRemover remover = (IElementRemover) configStorage;
 							remover.DeleteKey(keyName);
@@ -487,7 +487,7 @@ namespace Lornevia.Security.AccessCtrl
             //  check that account does not exist
             foreach (UserAccount account in userAccounts)
             {
-                if (userName.CompareTo(account.Name) == 0)
+                if (userName.CompareTo(account.UserName) == 0)
                 {
                     throw new ArgumentException("User name already exists");
                 }
@@ -495,7 +495,7 @@ namespace Lornevia.Security.AccessCtrl
 
             UserAccount newAccount = new UserAccount();
             newAccount.AccessLevel = AccessLevel;
-            newAccount.Name = userName;
+            newAccount.UserName = userName;
             newAccount.Password = Password;
             newAccount.Description = Description;
 
@@ -529,7 +529,7 @@ namespace Lornevia.Security.AccessCtrl
 			currentLocalUser = null;
 			foreach (UserAccount account in userAccounts)
 			{
-				if (bstrName.CompareTo(account.Name) == 0)
+				if (bstrName.CompareTo(account.UserName) == 0)
 				{
 					if (bstrPassword.CompareTo(account.Password) == 0)
 					{
@@ -579,7 +579,7 @@ namespace Lornevia.Security.AccessCtrl
 			pAccessLevel = 0;
 			foreach (UserAccount account in userAccounts)
 			{
-				if (bstrName.CompareTo(account.Name) == 0)
+				if (bstrName.CompareTo(account.UserName) == 0)
 				{
 					if (bstrPassword.CompareTo(account.Password) == 0)
 					{
@@ -650,7 +650,7 @@ namespace Lornevia.Security.AccessCtrl
 					{
 						foreach (UserAccount userAccount in userAccounts)
 						{
-							if (autoLoginUserName.CompareTo(userAccount.Name) == 0)
+							if (autoLoginUserName.CompareTo(userAccount.UserName) == 0)
 							{
 								try
 								{
