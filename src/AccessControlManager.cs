@@ -438,7 +438,7 @@ namespace Lornevia.Security.AccessCtrl
 			if (testOb != null)
 			{
 				observers.Add(pObserver);
-				((IAccessControlManager)this).GetGeneralAccessLevel(out pAccessLevel);
+				GetGeneralAccessLevel(out pAccessLevel);
 			}
 			else
 				throw new ArgumentException("Observer must expose IAccessControlObserver interface");
@@ -654,7 +654,7 @@ namespace Lornevia.Security.AccessCtrl
 							{
 								try
 								{
-									((IAccessControl)this).Login(autoLoginUserName, userAccount.Password);
+									Login(autoLoginUserName, userAccount.Password);
 									return;
 								}
 								catch (UnauthorizedAccessException)
@@ -758,7 +758,7 @@ namespace Lornevia.Security.AccessCtrl
 				if (!account.BuiltIn)
 				{
 					configStorage.SetStrValue_r("Name", account.UserName);
-					configStorage.SetLongValue_r("AccessLevel", (int)account.AccessLevel);
+					configStorage.SetLongValue_r("AccessLevel", account.AccessLevel);
 				}
 				configStorage.LeaveKey_r();
 			}
@@ -847,7 +847,7 @@ namespace Lornevia.Security.AccessCtrl
 
 				for (int j = 0; j < tmp2.Length; ++j)
 				{
-					tmp2[j] = (float)testFloatParameter;
+					tmp2[j] = testFloatParameter;
 				}
 
 				testFloatArrayParameter2.Set(tmp2);
@@ -872,7 +872,7 @@ namespace Lornevia.Security.AccessCtrl
 
 				for (int j = 0; j < tmp3.Length; ++j)
 				{
-					tmp3[j] = (double)testDoubleParameter;
+					tmp3[j] = testDoubleParameter;
 				}
 
 				testDoubleArrayParameter2.Set(tmp3);
@@ -1022,10 +1022,10 @@ namespace Lornevia.Security.AccessCtrl
                     switch (args.Value as string)
                     {
                         case "LogIn":
-                            ((IAccessControl)this).ShowLoginDialog(0);
+                            ShowLoginDialog(0);
                             break;
                         case "UsersAndPassword":
-                            ((IAccessControl)this).ShowAddUserDialog();
+                            ShowAddUserDialog();
                             break;
                     }
                     break;
