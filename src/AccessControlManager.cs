@@ -100,15 +100,12 @@ namespace Lornevia.Security.AccessCtrl
 			name = "AccessControlManager";
 
 			accessLevels = new ArrayList();
-			AccessLevel a = new AccessLevel(AccessLevelEnum.ACCESS_OBSERVER, "Observer", 
+			accessLevels.Add(new AccessLevel(AccessLevelEnum.ACCESS_OBSERVER, "Observer", 
 				"Restrictions : No installation operations. No parameter changes, which" +
-				" affect data collection and oprator speciefied output");
-			AccessLevel b = new AccessLevel(AccessLevelEnum.ACCESS_OPERATOR, "Operator", 
-				"Restrictions : No installation operations");
-			AccessLevel c = new AccessLevel(AccessLevelEnum.ACCESS_INSTALLATION, "Administrator", "No restrictions");
-			accessLevels.Add(a);
-			accessLevels.Add(b);
-			accessLevels.Add(c);
+				" affect data collection and oprator speciefied output"));
+			accessLevels.Add(new AccessLevel(AccessLevelEnum.ACCESS_OPERATOR, "Operator", 
+				"Restrictions : No installation operations"));
+			accessLevels.Add(new AccessLevel(AccessLevelEnum.ACCESS_INSTALLATION, "Administrator", "No restrictions"));
 
 			//	Parameter Tests
 			//
