@@ -50,7 +50,7 @@ namespace Lornevia.Security.AccessCtrl
 		IComponentIntegrator integrator;
 		string				name;
 		string				description;
-		int					iD;
+		int					id;
 
 
 		ParameterProvider paramProv = new ParameterProvider();
@@ -386,8 +386,8 @@ namespace Lornevia.Security.AccessCtrl
 
 		public int ID
 		{
-			get { return this.iD; }
-			set { this.iD = value; }
+			get { return this.id; }
+			set { this.id = value; }
 		}
 
 		public object MetaObject
@@ -431,8 +431,8 @@ namespace Lornevia.Security.AccessCtrl
 
 		public void AddObserver(object pObserver, out int pAccessLevel)
 		{
-			IAccessControlObserver testOb = pObserver as IAccessControlObserver;
-			if (testOb != null)
+			IAccessControlObserver observer = pObserver as IAccessControlObserver;
+			if (observer != null)
 			{
 				observers.Add(pObserver);
 				GetGeneralAccessLevel(out pAccessLevel);
