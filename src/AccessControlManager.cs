@@ -762,7 +762,7 @@ namespace Lornevia.Security.AccessCtrl
 		}
 
 		//======================================================
-        #region IPersistState implementation - end
+        #region IPersistState implementation
         /// <summary>
         /// Loads the login state
         /// </summary>
